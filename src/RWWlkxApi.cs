@@ -49,10 +49,9 @@ namespace WelmeRen
 			eLTNTModel
 		}
 
-		[StructLayout(LayoutKind.Explicit, CharSet = CharSet.Unicode)]
+		[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
 		public struct ReadWlkxParam
 		{
-			[FieldOffset(0)]
 			public Int32 m_version;
 			/// <summary>
 			/// ByValTStr with SizeConst 260 under a Unicode charset takes 520 bytes (260 UTF-16
@@ -60,15 +59,14 @@ namespace WelmeRen
 			/// changing SizeConst or CharSet moves every later offset.
 			/// </summary>
 			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
-			[FieldOffset(4)]
 			public String m_folder;
 			/// <summary>
 			/// The two flags are one byte each at 524 and 525, so the native struct must use
 			/// one-byte booleans here, not the four-byte default of a Win32 BOOL.
 			/// </summary>
-			[FieldOffset(524)]
+			[MarshalAs(UnmanagedType.U1)]
 			public bool  m_bReadProp;
-			[FieldOffset(525)]
+			[MarshalAs(UnmanagedType.U1)]
 			public bool m_bReadGeometry;
 		}
 
