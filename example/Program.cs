@@ -6,17 +6,12 @@ using static WelmeRen.RWWlkxApi;
 string file = args.Length > 0 ? args[0] : "example.wlkx";
 RWInit();
 var ids = new Tools.GenerateID();
-IntPtr model = CreateModel();
-IntPtr root = CreateNode(ids.GetNextID(), "plant", NodeType.eNTCnt);
+IntPtr model = CreateModel(), root = CreateNode(ids.GetNextID(), "plant", NodeType.eNTCnt);
 SetModelRoot(model, root);
 IntPtr tank = AddChildNodeName(root, ids.GetNextID(), "tank", NodeType.eNTEnt);
-IntPtr box = AddNodeGeometry(tank, CreateBox(2, 2, 3));
-SetGeometryColor(box, unchecked((int)0xFF808080));
-SetGeometryMatrix(box, new float[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 1, 1 });
+Place(AddNodeGeometry(tank, CreateBox(2, 2, 3)), unchecked((int)0xFF808080), 0);
 IntPtr pipe = AddChildNodeName(root, ids.GetNextID(), "pipe", NodeType.eNTEnt);
-IntPtr cylinder = AddNodeGeometry(pipe, CreateCylinder(0.2f, 5));
-SetGeometryColor(cylinder, unchecked((int)0xFF0080FF));
-SetGeometryMatrix(cylinder, new float[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 3, 0, 0, 1 });
+Place(AddNodeGeometry(pipe, CreateCylinder(0.2f, 5)), unchecked((int)0xFF0080FF), 3);
 IntPtr design = CreatePropertyGroup("design");
 AddProperty2Group(design, "DN", "100");
 AddProperty2Group(design, "material", "steel");
@@ -37,15 +32,20 @@ DestroyModel(model);
 RWDestroy();
 return 0;
 
+static void Place(IntPtr geo, int color, float x)
+{
+	SetGeometryColor(geo, color);
+	SetGeometryMatrix(geo, new float[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, x, 0, 0, 1 });
+}
+
 static void Print(IntPtr node, string indent)
 {
 	Console.WriteLine($"{indent}{GetNodeName(node)} (id {GetNodeID(node)})");
 	for (uint i = 0; i < GetGeometryCnt(node); i++)
 	{
-		IntPtr geo = GetGeometry(node, i);
 		int color = 0;
-		GetGeometryColor(geo, ref color);
-		Console.WriteLine($"{indent}  {GetGeometryType(geo)}, colour {color:X8}");
+		GetGeometryColor(GetGeometry(node, i), ref color);
+		Console.WriteLine($"{indent}  {GetGeometryType(GetGeometry(node, i))}, colour {color:X8}");
 	}
 	for (int g = 0; g < GetNodePropertyGroupNum(node); g++)
 	{

@@ -14,20 +14,22 @@ public class FileTests
 		IntPtr root = CreateNode(1, "root", NodeType.eNTCnt);
 		SetModelRoot(model, root);
 		IntPtr pipe = AddChildNodeName(root, 2, "pipe", NodeType.eNTEnt);
-		SetNodeMatrix(pipe, new float[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 10, 0, 0, 1 });
+		SetNodeMatrix(pipe, Move(10, 0, 0));
 		SetNodeColor(pipe, new float[] { 1, 0, 0, 1 });
 		IntPtr box = AddNodeGeometry(pipe, CreateBox(1, 2, 3));
 		string texture = Temp(".png");
 		File.WriteAllBytes(texture, new byte[] { 1, 2, 3 });
 		SetGeometryDiffuseTexture(box, texture);
 		File.Delete(texture);
-		var pts = new[] { new float3(), new float3 { x = 1 }, new float3 { y = 1 } };
-		AddNodeGeometry(pipe, CreateTriangles(3, pts, null, null, 3, new ushort[] { 0, 1, 2 }));
+		AddNodeGeometry(pipe, Triangle());
 		AddProperty2Node2(pipe, "spec", "dn", "100");
 		AddChildNodeName(root, 3, "valve", NodeType.eNTEnt);
 		return model;
 	}
 
+	internal static IntPtr Triangle() =>
+		CreateTriangles(3, new[] { new float3(), new float3 { x = 1 }, new float3 { y = 1 } }, null, null, 3, new ushort[] { 0, 1, 2 });
+	internal static float[] Move(float x, float y, float z) => new float[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, x, y, z, 1 };
 	internal static string Temp(string ext) => Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ext);
 	static IntPtr Pipe(IntPtr model) => FindChildNode(GetModelRoot(model), "pipe");
 	static (int, uint) Counts(IntPtr model) => (GetNodePropertyGroupNum(Pipe(model)), GetGeometryCnt(Pipe(model)));

@@ -3,6 +3,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using Xunit;
 using static WelmeRen.RWWlkxApi;
+using static WelmeRen.RWWlkxApi.GeometryType;
 
 public class GeometryTests
 {
@@ -18,74 +19,62 @@ public class GeometryTests
 	[Fact]
 	public void PrimitivesKeepTypeAndParameters()
 	{
-		IntPtr g = CreateCylinder(1, 2); GetCylinderParams(g, ref a, ref b); Is(g, GeometryType.eRWGTCylinder, 1, 2);
-		g = CreateSphericalCrown(3, 4); GetSphericalCrownParams(g, ref a, ref b); Is(g, GeometryType.eRWGTSphericalCrown, 3, 4);
-		g = CreateTorus(5, 1, 90); GetTorusParams(g, ref a, ref b, ref c); Is(g, GeometryType.eRWGTTorus, 5, 1, 90);
-		g = CreateSector(1, 2, 3, 45); GetSectorParams(g, ref a, ref b, ref c, ref d); Is(g, GeometryType.eRWGTSector, 1, 2, 3, 45);
-		g = CreateEllipsoid(6, 7); GetEllipsoidParams(g, ref a, ref b); Is(g, GeometryType.eRWGTEllipsoid, 6, 7);
-		g = CreateRightCone(8, 9); GetRightConeParams(g, ref a, ref b); Is(g, GeometryType.eRWGTRightCone, 8, 9);
+		IntPtr g = CreateCylinder(1, 2); GetCylinderParams(g, ref a, ref b); Is(g, eRWGTCylinder, 1, 2);
+		g = CreateSphericalCrown(3, 4); GetSphericalCrownParams(g, ref a, ref b); Is(g, eRWGTSphericalCrown, 3, 4);
+		g = CreateTorus(5, 1, 90); GetTorusParams(g, ref a, ref b, ref c); Is(g, eRWGTTorus, 5, 1, 90);
+		g = CreateSector(1, 2, 3, 45); GetSectorParams(g, ref a, ref b, ref c, ref d); Is(g, eRWGTSector, 1, 2, 3, 45);
+		g = CreateEllipsoid(6, 7); GetEllipsoidParams(g, ref a, ref b); Is(g, eRWGTEllipsoid, 6, 7);
+		g = CreateRightCone(8, 9); GetRightConeParams(g, ref a, ref b); Is(g, eRWGTRightCone, 8, 9);
 		var center = new float3 { x = 1, y = 2, z = 3 };
 		g = CreateSphere(4, ref center); center = new float3(); GetSphereParams(g, ref a, ref center);
-		Assert.Equal((1f, 2f, 3f), (center.x, center.y, center.z)); Is(g, GeometryType.eRWGTSphere, 4);
+		Assert.Equal((1f, 2f, 3f), (center.x, center.y, center.z)); Is(g, eRWGTSphere, 4);
 		float[] prism = { 1, 2, 3, 4, 5, 6, 7 }, cone = { 1, 2, 3, 4, 5 };
-		g = CreatePrism(prism); Assert.Equal(prism, GetPrismParams(g)); Is(g, GeometryType.eRWGTPrism);
-		g = CreateCone(cone); Assert.Equal(cone, GetConeParams(g)); Is(g, GeometryType.eRWGTCone);
+		g = CreatePrism(prism); Assert.Equal(prism, GetPrismParams(g)); Is(g, eRWGTPrism);
+		g = CreateCone(cone); Assert.Equal(cone, GetConeParams(g)); Is(g, eRWGTCone);
 
 		IntPtr box = CreateBox(1, 2, 3);
 		SetGeometryId(box, 9);
 		g = CloneGeometry(box);
 		DestroyGeometry(box);
 		Assert.Equal(9u, GetGeometryId(g));
-		GetBoxParams(g, ref a, ref b, ref c); Is(g, GeometryType.eRWGTBox, 1, 2, 3);
+		GetBoxParams(g, ref a, ref b, ref c); Is(g, eRWGTBox, 1, 2, 3);
 	}
 
 	[Fact]
 	public void AppearanceIsKeptAndRemoved()
 	{
-		IntPtr g = CreateBox(1, 1, 1);
+		IntPtr g = CreateBox(1, 1, 1), data = IntPtr.Zero;
 		int color = 0;
-		Assert.Null(GetGeometryMatrix(g));
-		Assert.False(GetGeometryColor(g, ref color) || GetGeometrySpecular(g, ref color));
-		float[] move = { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 1, 2, 3, 1 };
-		SetGeometryMatrix(g, move);
-		AppendGeometryMatrix(g, move);
-		Assert.Equal(new float[] { 2, 4, 6, 1 }, GetGeometryMatrix(g)[12..]);
-		SetGeometryColor(g, 0x11223344);
-		Assert.True(GetGeometryColor(g, ref color) && color == 0x11223344);
-		SetGeometrySpecular(g, 0x55);
-		Assert.True(GetGeometrySpecular(g, ref color) && color == 0x55);
-
-		string file = Path.GetTempFileName();
-		File.WriteAllBytes(file, new byte[] { 7, 8, 9 });
-		SetGeometryDiffuseTexture(g, file);
-		SetGeometryNormalTexture(g, file, true, 0.5f);
-		IntPtr data = IntPtr.Zero;
 		uint bytes = 0;
 		bool normal = false;
 		float scale = 0;
+		Assert.False(GetGeometryMatrix(g) != null || GetGeometryColor(g, ref color) || GetGeometrySpecular(g, ref color));
+		SetGeometryMatrix(g, FileTests.Move(1, 2, 3));
+		AppendGeometryMatrix(g, FileTests.Move(1, 2, 3));
+		Assert.Equal(FileTests.Move(2, 4, 6), GetGeometryMatrix(g));
+		SetGeometryColor(g, 0x1122);
+		SetGeometrySpecular(g, 0x55);
+		Assert.True(GetGeometryColor(g, ref color) && color == 0x1122 && GetGeometrySpecular(g, ref color) && color == 0x55);
+
+		string file = FileTests.Temp(".png");
+		File.WriteAllBytes(file, new byte[] { 7, 8, 9 });
+		SetGeometryDiffuseTexture(g, file);
+		SetGeometryNormalTexture(g, file, true, 0.5f);
 		Assert.True(GetGeometryDiffuseTexture(g, ref data, ref bytes));
-		Assert.Equal(new byte[] { 7, 8, 9 }, Read(data, bytes));
+		Assert.Equal((3u, 9), (bytes, Marshal.ReadByte(data, 2)));
 		Assert.True(GetGeometryNormalTexture(g, ref normal, ref scale, ref data, ref bytes));
-		Assert.Equal((true, 0.5f, (byte)7), (normal, scale, Read(data, bytes)[0]));
+		Assert.Equal((true, 0.5f, 7), (normal, scale, Marshal.ReadByte(data)));
 		SetGeometryDiffuseTexture(g, "");
 		Assert.False(GetGeometryDiffuseTexture(g, ref data, ref bytes));
 		File.Delete(file);
 		DestroyGeometry(g);
 	}
 
-	static byte[] Read(IntPtr data, uint bytes)
-	{
-		var copy = new byte[bytes];
-		Marshal.Copy(data, copy, 0, (int)bytes);
-		return copy;
-	}
-
 	[Fact]
 	public void TriangleSetKeepsBrepAndCenterLine()
 	{
-		var pts = new[] { new float3(), new float3 { x = 1 }, new float3 { y = 1 } };
-		IntPtr tri = CreateTriangles(3, pts, null, null, 3, new ushort[] { 0, 1, 2 });
-		Assert.Equal(GeometryType.eRWGTTriangle, GetGeometryType(tri));
+		IntPtr tri = FileTests.Triangle();
+		Assert.Equal(eRWGTTriangle, GetGeometryType(tri));
 		Assert.True(SetTriangleBrep(tri, "brep") && SetTriangleCenterLine(tri, "line"));
 		Assert.Equal(("brep", "line"), (GetTriangleBrep(tri), GetTriangleCenterLine(tri)));
 		IntPtr box = CreateBox(1, 1, 1);

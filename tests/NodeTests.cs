@@ -2,6 +2,7 @@ using System;
 using WelmeRen;
 using Xunit;
 using static WelmeRen.RWWlkxApi;
+using static WelmeRen.RWWlkxApi.NodeType;
 
 public class NodeTests
 {
@@ -19,7 +20,7 @@ public class NodeTests
 		Assert.Equal(IntPtr.Zero, GetModelRoot(model));
 		var info = new ModelInfo { m_type = "plant", m_unit = 3, m_originalFileName = "a.dgn" };
 		SetModelInfo(model, ref info);
-		IntPtr root = CreateNode(1, "root", NodeType.eNTCnt);
+		IntPtr root = CreateNode(1, "root", eNTCnt);
 		SetModelRoot(model, root);
 		ModelInfo back = GetModelInfo(model);
 		Assert.Equal(("plant", 3u, "a.dgn"), (back.m_type, back.m_unit, back.m_originalFileName));
@@ -30,17 +31,17 @@ public class NodeTests
 	[Fact]
 	public void NodeTreeIsBuiltSearchedAndPruned()
 	{
-		IntPtr root = CreateNode(1, "root", NodeType.eNTCnt);
-		IntPtr a = AddChildNodeName(root, 2, "a", NodeType.eNTEnt);
+		IntPtr root = CreateNode(1, "root", eNTCnt);
+		IntPtr a = AddChildNodeName(root, 2, "a", eNTEnt);
 		IntPtr sect = CreateSectionNode(3, "s");
 		AddChildNode(a, sect);
-		Assert.Equal(NodeType.eNTSect, GetNodeType(sect));
-		SetNodeType(sect, NodeType.eNTSeg);
+		Assert.Equal(eNTSect, GetNodeType(sect));
+		SetNodeType(sect, eNTSeg);
 		SetNodeID(sect, 7);
 		SetNodeName(sect, "sec");
 		Assert.Equal("", GetNodeGuid(sect));
 		SetNodeGuid(sect, "g-1");
-		Assert.Equal((NodeType.eNTSeg, 7u, "sec", "g-1"), (GetNodeType(sect), GetNodeID(sect), GetNodeName(sect), GetNodeGuid(sect)));
+		Assert.Equal((eNTSeg, 7u, "sec", "g-1"), (GetNodeType(sect), GetNodeID(sect), GetNodeName(sect), GetNodeGuid(sect)));
 		SetNodeUserData(sect, (IntPtr)42);
 		Assert.Equal((IntPtr)42, GetNodeUserData(sect));
 
@@ -54,8 +55,8 @@ public class NodeTests
 		Assert.True(RemoveChildNode(root, sect));
 		DestroyNode(a);
 		Assert.Equal(0u, GetChildCnt(root));
-		AddChildNodeName(root, 4, "b", NodeType.eNTEnt);
-		AddChildNodeName(root, 5, "c", NodeType.eNTEnt);
+		AddChildNodeName(root, 4, "b", eNTEnt);
+		AddChildNodeName(root, 5, "c", eNTEnt);
 		RemoveAllChildNode(root);
 		Assert.Equal(1u, GetNodeCnt(root));
 		DestroyNode(root);
@@ -64,12 +65,10 @@ public class NodeTests
 	[Fact]
 	public void NodeMatrixIsSetAppendedAndAbsentAsNull()
 	{
-		IntPtr node = CreateNode(1, "n", NodeType.eNTEnt);
+		IntPtr node = CreateNode(1, "n", eNTEnt);
 		Assert.Null(GetNodeMatrix(node));
-		float[] scale = { 2, 0, 0, 0, 0, 2, 0, 0, 0, 0, 2, 0, 0, 0, 0, 1 };
-		float[] move = { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 5, 6, 7, 1 };
-		SetNodeMatrix(node, scale);
-		AppendNodeMatrix(node, move);
+		SetNodeMatrix(node, new float[] { 2, 0, 0, 0, 0, 2, 0, 0, 0, 0, 2, 0, 0, 0, 0, 1 });
+		AppendNodeMatrix(node, FileTests.Move(5, 6, 7));
 		Assert.Equal(new float[] { 2, 0, 0, 0, 0, 2, 0, 0, 0, 0, 2, 0, 5, 6, 7, 1 }, GetNodeMatrix(node));
 		SetNodeMatrix(node, null);
 		Assert.Null(GetNodeMatrix(node));
@@ -79,7 +78,7 @@ public class NodeTests
 	[Fact]
 	public void NodeColorIsPackedAsArgb()
 	{
-		IntPtr node = CreateNode(1, "n", NodeType.eNTEnt);
+		IntPtr node = CreateNode(1, "n", eNTEnt);
 		int color = 0;
 		Assert.False(GetNodeColor(node, ref color));
 		SetNodeColor(node, new float[] { 1, 0.5f, 0, 1 });

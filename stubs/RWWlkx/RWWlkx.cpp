@@ -1,16 +1,17 @@
-// Stand-in for RWWlkx.dll, the native light-weight 3D model library that src/RWWlkxApi.cs calls: not that
-// library, a small replacement written from its callers (see ../shared/stand-in.md). RWWlkx.targets builds
-// it with g++ into RWWlkx.dll.so; it links zlib (files), SQLite (scene database) and libcrypto (MD5, GUIDs).
+// Stand-in for RWWlkx.dll, the native 3D model library that src/RWWlkxApi.cs calls: a small replacement written
+// from its callers, not that library. It links zlib (files), SQLite (scene database) and libcrypto (MD5, GUIDs).
 #include <zlib.h>
 #include <sqlite3.h>
 #include <openssl/evp.h>
 #include <openssl/rand.h>
 #include <algorithm>
+#include <codecvt>
 #include <cmath>
 #include <cstdint>
 #include <cstdio>
 #include <cstdlib>
 #include <cstring>
+#include <locale>
 #include <string>
 #include <type_traits>
 #include <vector>
@@ -31,17 +32,7 @@ struct CP { B id, type, guid, name, prop, gid; float primTol, matTol; };
 
 static S str(const C* s) { return s ? S(s) : S(); }
 static C* dup(const S& s) { C* r = (C*)malloc((s.size() + 1) * 2); memcpy(r, s.c_str(), (s.size() + 1) * 2); return r; }
-static std::string u8(const S& u) {
-  std::string r;
-  for (const C* s = u.c_str(); *s; s++) {
-    uint32_t c = *s;
-    if (c >= 0xD800 && c < 0xDC00 && s[1] >= 0xDC00 && s[1] < 0xE000) c = 0x10000 + ((c - 0xD800) << 10) + (*++s - 0xDC00);
-    int n = c < 0x80 ? 0 : c < 0x800 ? 1 : c < 0x10000 ? 2 : 3;
-    r += char(n ? (0xFF00 >> (n + 1)) | (c >> 6 * n) : c);
-    while (n--) r += char(0x80 | ((c >> 6 * n) & 63));
-  }
-  return r;
-}
+static std::string u8(const S& u) { return std::wstring_convert<std::codecvt_utf8_utf16<C>, C>().to_bytes(u); }
 template<class T> static T* get(std::vector<T>& v) { return v.empty() ? nullptr : v.data(); }
 template<class T> static void set(std::vector<T>& v, const T* p, int n) { if (p) v.assign(p, p + n); else v.clear(); }
 
@@ -62,9 +53,7 @@ static void xf(const float* m, float* p, bool point = true) {
 template<class F> static void walk(N* n, F f) { f(n); for (size_t i = 0; i < n->kids.size(); i++) walk(n->kids[i], f); }
 template<class F> static void each(N* n, B child, F f) { if (child) walk(n, f); else f(n); }
 static bool has(N* n, bool child) {
-  if (!n->geos.empty()) return true;
-  if (child) for (N* k : n->kids) if (has(k, true)) return true;
-  return false;
+  return !n->geos.empty() || (child && std::any_of(n->kids.begin(), n->kids.end(), [](N* k) { return has(k, true); }));
 }
 template<class T> static bool drop(std::vector<T*>& v, T* x) {
   auto i = std::find(v.begin(), v.end(), x);
@@ -81,16 +70,16 @@ static N* clone(N* n) {
 }
 
 // The file layout: one routine per object serves both the writer (W) and the reader (R).
-struct W { std::string s; bool prop = true, geo = true, bad = false; static const bool rd = false;
+struct W { std::string s; bool prop = true, geo = true; static const bool rd = false;
   void raw(const void* p, size_t n) { s.append((const char*)p, n); }
   template<class T> void operator()(T& x) {
     if constexpr (std::is_trivially_copyable_v<T>) raw(&x, sizeof x);
     else { uint32_t n = x.size(); raw(&n, 4); raw(x.data(), n * sizeof x[0]); } } };
-struct R { const char *p, *e; bool prop = true, geo = true, bad = false; static const bool rd = true;
-  void raw(void* d, size_t n) { if (bad || n > size_t(e - p)) bad = true; else { memcpy(d, p, n); p += n; } }
+struct R { const char *p, *e; bool prop = true, geo = true; static const bool rd = true;
+  void raw(void* d, size_t n) { if (n <= size_t(e - p)) { memcpy(d, p, n); p += n; } }
   template<class T> void operator()(T& x) {
     if constexpr (std::is_trivially_copyable_v<T>) raw(&x, sizeof x);
-    else { uint32_t n = 0; raw(&n, 4); if (bad || n * sizeof x[0] > size_t(e - p)) { bad = true; return; } x.resize(n); raw(x.data(), n * sizeof x[0]); } } };
+    else { uint32_t n = 0; raw(&n, 4); if (n * sizeof x[0] > size_t(e - p)) n = 0; x.resize(n); raw(x.data(), n * sizeof x[0]); } } };
 
 template<class A> void io(A& a, G* g) {
   a(g->type); a(g->id); a(g->p); a(g->m); a(g->c); a(g->sp); a(g->dif); a(g->nor); a(g->bn); a(g->ns);
@@ -98,11 +87,11 @@ template<class A> void io(A& a, G* g) {
 }
 template<class A> void io(A& a, P* p) {
   a(p->name); uint32_t n = p->kv.size(); a(n);
-  for (uint32_t i = 0; i < n && !a.bad; i++) { if (A::rd) p->kv.emplace_back(); a(p->kv[i].first); a(p->kv[i].second); }
+  for (uint32_t i = 0; i < n; i++) { if (A::rd) p->kv.emplace_back(); a(p->kv[i].first); a(p->kv[i].second); }
 }
 template<class A, class T> void list(A& a, std::vector<T*>& v, bool keep, uint32_t k) {
   a(k);
-  for (uint32_t i = 0; i < k && !a.bad; i++) {
+  for (uint32_t i = 0; i < k; i++) {
     T* x = A::rd ? new T : v[i]; io(a, x);
     if (A::rd) { if (keep) v.push_back(x); else delete x; }
   }
@@ -134,8 +123,7 @@ static M* load(const C* fn, const char* tag, RP* rp) {
   if (rp) { r.prop = rp->prop; r.geo = rp->geo; }
   M* m = new M; int ver = 0; uint8_t root = 0;
   r(ver); r(m->type); r(m->unit); r(m->orig); r(root);
-  if (root && !r.bad) io(r, m->root = new N);
-  if (r.bad) { delete m->root; delete m; return nullptr; }
+  if (root) io(r, m->root = new N);
   if (rp) rp->version = ver;
   return m;
 }
@@ -325,7 +313,7 @@ void GetBoxParams(G* g, float* l, float* w, float* h) { out(g, l, w, h); }
 void GetCylinderParams(G* g, float* r, float* h) { out(g, r, h); }
 void GetSphericalCrownParams(G* g, float* r, float* h) { out(g, r, h); }
 void GetTorusParams(G* g, float* br, float* sr, float* ang) { out(g, br, sr, ang); }
-void GetSphereParams(G* g, float* r, float* c) { *r = g->p[0]; memcpy(c, g->p + 1, 3 * sizeof(float)); }
+void GetSphereParams(G* g, float* r, float* c) { out(g, r, c, c + 1, c + 2); }
 void GetSectorParams(G* g, float* sr, float* br, float* hi, float* ang) { out(g, sr, br, hi, ang); }
 void GetEllipsoidParams(G* g, float* a, float* b) { out(g, a, b); }
 float* GetPrismParams(G* g) { return g->p; }
