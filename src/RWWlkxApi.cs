@@ -141,7 +141,7 @@ namespace WelmeRen
 		/// </summary>
 		[DllImport("RWWlkx.dll")]
 		public static extern IntPtr IsModelEqual(IntPtr model1, IntPtr model2, ref int type);
-		[DllImport("RWWlkx.dll")]
+		[DllImport("RWWlkx.dll", EntryPoint = "IsModelEqual2")]
 		public static extern IntPtr IsModelEqual(IntPtr model1, IntPtr model2, ref int type, ref ModelCompareParam param);
 		[DllImport("RWWlkx.dll")]
 		public static extern void RegenModelID(IntPtr model);
