@@ -271,9 +271,6 @@ namespace WelmeRen
 			{
 				_SetNodeColor(node, ptr);
 			}
-			catch (Exception)
-			{
-			}
 			finally
 			{
 				Marshal.FreeHGlobal(ptr);
