@@ -223,8 +223,7 @@ namespace WelmeRen
 		/// </summary>
 		public static float[] GetNodeMatrix(IntPtr node)
 		{
-			IntPtr mat = _GetNodeMatrix(node);
-			return Tools.IntPtr2FloatArr(mat, 16);
+			return Tools.IntPtr2FloatArr(_GetNodeMatrix(node), 16);
 		}
 		[DllImport("RWWlkx.dll")]
 		public static extern void SetNodeMatrix(IntPtr node, [MarshalAs(UnmanagedType.LPArray)]float[] mat);
@@ -255,18 +254,15 @@ namespace WelmeRen
 		/// </summary>
 		public static void SetNodeColor(IntPtr node, float[] clr)
 		{
-			UInt32 x = (((UInt32)(clr[3] * 255)) << 24);
-			UInt32 y = (((UInt32)(clr[0] * 255)) << 16);
-			UInt32 z = (((UInt32)(clr[1] * 255)) << 8);
-			UInt32 w = (((UInt32)(clr[2] * 255)));
-
-			UInt32 temp = x | y | z | w;
+			UInt32 a = (((UInt32)(clr[3] * 255)) << 24);
+			UInt32 r = (((UInt32)(clr[0] * 255)) << 16);
+			UInt32 g = (((UInt32)(clr[1] * 255)) << 8);
+			UInt32 b = (((UInt32)(clr[2] * 255)));
 
 			// The colour is passed by pointer, so it is staged in unmanaged memory for the call;
 			// the finally block frees it even if the call throws.
-			IntPtr ptr = IntPtr.Zero;
-			ptr = Marshal.AllocHGlobal(4);
-			Marshal.WriteInt32(ptr, (Int32)temp);
+			IntPtr ptr = Marshal.AllocHGlobal(4);
+			Marshal.WriteInt32(ptr, (Int32)(a | r | g | b));
 			try
 			{
 				_SetNodeColor(node, ptr);
@@ -415,8 +411,7 @@ namespace WelmeRen
 		private static extern IntPtr _GetGeometryMatrix(IntPtr geo);
 		public static float[] GetGeometryMatrix(IntPtr geo)
 		{
-			IntPtr mat = _GetGeometryMatrix(geo);
-			return Tools.IntPtr2FloatArr(mat, 16);
+			return Tools.IntPtr2FloatArr(_GetGeometryMatrix(geo), 16);
 		}
 		[DllImport("RWWlkx.dll")]
 		public static extern void SetGeometryMatrix(IntPtr geo, [MarshalAs(UnmanagedType.LPArray)]float[] mat);
@@ -518,8 +513,7 @@ namespace WelmeRen
 		/// </summary>
 		public static float[] GetConeParams(IntPtr cone)
 		{
-			IntPtr param = _GetConeParams(cone);
-			return Tools.IntPtr2FloatArr(param, 5);
+			return Tools.IntPtr2FloatArr(_GetConeParams(cone), 5);
 		}
 
 		[DllImport("RWWlkx.dll", CharSet = CharSet.Unicode)]
@@ -558,7 +552,7 @@ namespace WelmeRen
 		[DllImport("RWWlkx.dll")]
 		public static extern bool SaveAndFreeSceDb(IntPtr db);
 		[DllImport("RWWlkx.dll", EntryPoint="WriteNode2Mdl")]
-		private static extern bool WriteNode2Mdl_(IntPtr db, IntPtr node, IntPtr md5);
+		private static extern bool _WriteNode2Mdl(IntPtr db, IntPtr node, IntPtr md5);
 		/// <summary>
 		/// The native side writes a UTF-16 string into a 128-byte buffer, which is room for 64
 		/// characters including the terminator. md5 is changed only on success, so on failure it
@@ -567,7 +561,7 @@ namespace WelmeRen
 		public static bool WriteNode2Mdl(IntPtr db, IntPtr node, ref string md5)
 		{
 			IntPtr buffer = Marshal.AllocHGlobal(128);
-			bool rs = WriteNode2Mdl_(db, node, buffer);
+			bool rs = _WriteNode2Mdl(db, node, buffer);
 			if (rs)
 				md5 = Marshal.PtrToStringUni(buffer);
 
