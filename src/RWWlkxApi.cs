@@ -165,7 +165,7 @@ namespace WelmeRen
 		public static extern IntPtr ReadFromDat2(string fileName);
 		
 
-		//modal info
+		//model info
 		public struct ModelInfo
 		{
 			[MarshalAs(UnmanagedType.LPWStr)]
@@ -184,7 +184,7 @@ namespace WelmeRen
 			/// can be used directly as the index; adding geometry types means growing this array
 			/// and the native struct together.
 			/// </summary>
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 14)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = (int)GeometryType.eRWGTLast)]
 			public Int32[] m_geoCnt;
 			public Int32 m_triPtCnt;
 			public Int32 m_triCnt;
